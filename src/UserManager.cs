@@ -147,7 +147,7 @@ namespace UserManager
                 UserID = userID,
                 LoginProvider = loginProvider,
                 ProviderKeys = providerKeys,
-                DeleteID = false
+                DeleteID = deleteID
             };
             DatabaseCommandHandler(new Noah4SystemCommand { Command = Noah4SystemCommandEnum.ManageSingleSignOnID, Data = mssoi });
         }
@@ -473,7 +473,7 @@ namespace UserManager
                         BusinessSystemExternalControlsLibrary.Controls.CustomMessageBox.Show(msg1, caption, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
                         okToGoOn = false;
                     }
-                    else if (role != RoleID.Administrators)
+                    else if (role != RoleID.Administrator)
                     {
                         string msg1 = Text.Get("UserAdministrationRes:txtActiveDirectoryUserIsNotNoahAdministrator");
                         string caption = Text.Get("UserAdministrationRes:txtActiveDirectoryUserIsNotNoahAdministratorCaption");

@@ -9,7 +9,6 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows;
 using System.Windows.Input;
-using UserManager.Models;
 using UserManager.Views;
 using UserManager;
 using BusinessSystemExternalControlsLibrary;
