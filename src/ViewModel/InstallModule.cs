@@ -44,7 +44,7 @@ namespace UserManager.ViewModel
 			get { return _updateAction; }
 			set
 			{
-				_updateAction = value.Split(':')[1];
+				_updateAction = value.Split(':')[1].Trim();
 				OnPropertyChanged("UpdateAction");
 			}
 		}
