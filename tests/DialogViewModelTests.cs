@@ -1,4 +1,6 @@
 using System.IO;
+using NoahSystemCS_SharedLib;
+using Privevex.Noah.BusinessAPI;
 using PRIVEVEX.Noah.CommonUtil;
 using UserManager.ViewModel;
 using Xunit;
@@ -21,6 +23,24 @@ namespace UserManagerTests
 		{
 			Assert.True(File.Exists(Util.GetNoahLicenseUpgradePath()));
 			new DemoLicenseInfoWindowViewModel().RegisterCommand.Execute(null);
+		}
+
+		[Fact]
+		public void MapUserDialogShowsTheTextOfTheProvider()
+		{
+			Assert.StartsWith("The login options have changed to OpenID.", new SingleSignOnMapUserWindowViewModel(LoginProvider.OpenID).Text);
+		}
+
+		[Fact]
+		public void AddUserDialogEnablesOkOnlyWhenEveryFieldIsFilled()
+		{
+			SingleSignOnAddUserWindowViewModel vm = new SingleSignOnAddUserWindowViewModel(new UserManager.UserManager(new BusinessAPI()), LoginProvider.OpenID, new[] { "anna@clinic" }, RoleID.Level1User)
+			{
+				UserName = "anna", UserFullName = "Anna Berg", UserInitials = "AB", UserPassword = "Audio#2024", UserConfirmPassword = "Audio#2024"
+			};
+			Assert.True(vm.IsOkEnabled);
+			vm.UserInitials = "";
+			Assert.False(vm.IsOkEnabled);
 		}
 	}
 }
