@@ -29,12 +29,7 @@ namespace UserManager.ViewModel
 				identity = identity ?? WindowsIdentity.GetCurrent();
 				WindowsPrincipal principal = new WindowsPrincipal(identity);
 				principalValues = new[] { identity.Name };
-				if (IsInGroup(principal, loginSystemInf.RoleOrGroupLevel2User))
-					role = RoleID.Level2User;
-				if (IsInGroup(principal, loginSystemInf.RoleOrGroupLevel1User))
-					role = RoleID.Level1User;
-				if (IsInGroup(principal, loginSystemInf.RoleOrGroupAdministrator))
-					role = RoleID.Administrator;
+				role = HighestConfiguredRole(loginSystemInf, principal.IsInRole) ?? RoleID.Undefined;
 				l.log.DebugFormat("UserLoginControlViewModel.GetActiveDirectoryUser: user='{0}' role={1}", identity.Name, role);
 				return true;
 			}
@@ -45,9 +40,18 @@ namespace UserManager.ViewModel
 			}
 		}
 
-		private static bool IsInGroup(WindowsPrincipal principal, string group)
+		/// <summary>
+		/// The highest role whose configured group (not null or empty) isInGroup holds; null when none.
+		/// </summary>
+		private static RoleID? HighestConfiguredRole(LoginSystemInf loginSystemInf, Func<string, bool> isInGroup)
 		{
-			return !string.IsNullOrEmpty(group) && principal.IsInRole(group);
+			if (!string.IsNullOrEmpty(loginSystemInf.RoleOrGroupAdministrator) && isInGroup(loginSystemInf.RoleOrGroupAdministrator))
+				return RoleID.Administrator;
+			if (!string.IsNullOrEmpty(loginSystemInf.RoleOrGroupLevel1User) && isInGroup(loginSystemInf.RoleOrGroupLevel1User))
+				return RoleID.Level1User;
+			if (!string.IsNullOrEmpty(loginSystemInf.RoleOrGroupLevel2User) && isInGroup(loginSystemInf.RoleOrGroupLevel2User))
+				return RoleID.Level2User;
+			return null;
 		}
 
 		/// <summary>
@@ -55,20 +59,13 @@ namespace UserManager.ViewModel
 		/// </summary>
 		public static RoleID GetProviderType(LoginSystemInf loginSystemInf, string claim, RoleID current, out RoleID? match)
 		{
-			match = null;
-			if (RoleOrGroupCompare(claim, loginSystemInf.RoleOrGroupLevel2User))
-				match = RoleID.Level2User;
-			if (RoleOrGroupCompare(claim, loginSystemInf.RoleOrGroupLevel1User))
-				match = RoleID.Level1User;
-			if (RoleOrGroupCompare(claim, loginSystemInf.RoleOrGroupAdministrator))
-				match = RoleID.Administrator;
+			match = HighestConfiguredRole(loginSystemInf, group => RoleOrGroupCompare(claim, group));
 			return match.HasValue ? DetermineProviderType(match.Value, current) : current;
 		}
 
 		private static bool RoleOrGroupCompare(string userRoleOrGroup, string noahRoleOrGroup)
 		{
-			return !string.IsNullOrEmpty(noahRoleOrGroup)
-				&& userRoleOrGroup.Replace("{", "").Replace("}", "").ToLowerInvariant().Trim().EndsWith(noahRoleOrGroup.Replace("{", "").Replace("}", "").ToLowerInvariant().Trim());
+			return userRoleOrGroup.Replace("{", "").Replace("}", "").ToLowerInvariant().Trim().EndsWith(noahRoleOrGroup.Replace("{", "").Replace("}", "").ToLowerInvariant().Trim());
 		}
 
 		/// <summary>
