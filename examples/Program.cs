@@ -14,7 +14,8 @@ namespace Example
 			UserManager.UserManager um = new UserManager.UserManager(new BusinessAPI());
 
 			um.SetLoginSystemInf(new LoginSystemInf { LoginSystemEnabled = true, UseNoahLogin = true, ForceStrongPassword = true });
-			Console.WriteLine("GetLoginSystemInf: LoginSystemEnabled={0} ForceStrongPassword={1}", um.GetLoginSystemInf().LoginSystemEnabled, um.GetLoginSystemInf().ForceStrongPassword);
+			LoginSystemInf inf = um.GetLoginSystemInf();
+			Console.WriteLine("GetLoginSystemInf: LoginSystemEnabled={0} ForceStrongPassword={1}", inf.LoginSystemEnabled, inf.ForceStrongPassword);
 
 			int anna = um.PutUser(new User { UserName = "anna", Name = "Anna Berg", Initials = "AB", Password = "Audio#2024", UserActive = true, Role = um.GetUserRole(RoleID.Administrator) });
 			int bert = um.PutUser(new User { UserName = "bert", Name = "Bert Holm", Initials = "BH", Password = "Fitting#77", UserActive = true, Role = um.GetUserRole(RoleID.Level2User) });
