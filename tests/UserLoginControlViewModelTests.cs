@@ -23,7 +23,8 @@ namespace UserManagerTests
 		{
 			string[] principalValues;
 			RoleID role;
-			LoginSystemInf inf = new LoginSystemInf { RoleOrGroupAdministrator = AccountGroup(), RoleOrGroupLevel2User = AccountGroup() };
+			string group = AccountGroup();
+			LoginSystemInf inf = new LoginSystemInf { RoleOrGroupAdministrator = group, RoleOrGroupLevel2User = group };
 			Assert.True(UserLoginControlViewModel.GetActiveDirectoryUser(out principalValues, out role, inf, null));
 			Assert.EndsWith(Environment.UserName, principalValues[0]);
 			Assert.Equal(RoleID.Administrator, role);
