@@ -228,7 +228,7 @@ namespace Privevex.Noah.BusinessAPI
 			l.log.InfoFormat("HIPAA {0}: {1}", activity, text);
 		}
 
-		// Creates the user of a single-sign-on logon (or updates and reactivates the one whose ID is set) and links its keys.
+		// Creates the user of a single-sign-on logon (or updates and reactivates the one whose ID is set) and links its keys; 0 means done.
 		public int ValidateLogin(string userName, ValidateLogin validateLogin, out int newUserId)
 		{
 			if (IsRealRole(validateLogin.providerType))

@@ -142,7 +142,7 @@ namespace UserManager.ViewModel
             {
                 Window currentWindow = obj as Window;
 
-                if (NewPassword is null || ConfirmNewPassword is null)
+                if (string.IsNullOrEmpty(NewPassword) || string.IsNullOrEmpty(ConfirmNewPassword))
                 {
                     Message = BusinessSystemExternalControlsLibrary.Implementation.DefaultConfigurationData.GetResourceByName("UserAdministrationRes:txtBlankFields");
                     return;

@@ -346,6 +346,11 @@ namespace UserManager.ViewModel
 				
 				int newUserId = 0;
 				int feedback = _userManager.noah.ValidateLogin("", valLogin, out newUserId);
+				if(feedback != 0)
+				{
+					MessageBox.Show(LoadText("naException"), MsgCaption, MessageBoxButton.OK, MessageBoxImage.Hand);
+					return;
+				}
 				
 				// correct the user ID
 				newUser.Id = newUserId;
