@@ -364,7 +364,7 @@ namespace UserManager
         /// </summary>
         public List<User> GetUserList()
         {
-            List<User> n4userList = null;
+            List<User> userList = null;
             GetLoginSystemInf();
            
             Noah4User[] n4users = theLoginSystemInf.NoahUsers;
@@ -372,13 +372,13 @@ namespace UserManager
             UserRole[] UserRoles = ToUserRoles(n4urs);
             if (n4users != null)
             {
-                n4userList = new List<User>();
+                userList = new List<User>();
                 for (int i = 0; i < n4users.Length; i++)
                 {
-                    n4userList.Add(ToUser(n4users[i], UserRoles));
+                    userList.Add(ToUser(n4users[i], UserRoles));
                 }
             }
-            return n4userList;
+            return userList;
         }
 
 
@@ -443,9 +443,8 @@ namespace UserManager
         {
             if (noah != null)
             {
-                object temp = cmd;
-                noah.HandleNoahDataWrapper(ref temp);
-                return temp;
+                noah.HandleNoahDataWrapper(ref cmd);
+                return cmd;
             }
             else
             {
