@@ -20,7 +20,7 @@ namespace UserManager.ViewModel
 {
     /// <summary>
     /// 続行ボタンを押下する前にメッセージを表示する
-    /// Before pressing the sustain button, a message is displayed.
+    /// Before pressing the continue button, a message is displayed.
     /// </summary>
     public class VerifyLogonWindowViewModel : ViewModelBase
     {
@@ -90,9 +90,9 @@ namespace UserManager.ViewModel
                 this.UserNameVisibility = System.Windows.Visibility.Visible;
                 this.UserPasswordVisibility = System.Windows.Visibility.Collapsed;
                 this.IsUserNameEnabled = false;
-                RoleID adminkRoleID;
+                RoleID activeDirectoryRoleId;
                 string[] principalValues;
-                if (UserLoginControlViewModel.GetActiveDirectoryUser(out principalValues, out adminkRoleID, this._loginSystemInf))
+                if (UserLoginControlViewModel.GetActiveDirectoryUser(out principalValues, out activeDirectoryRoleId, this._loginSystemInf))
                     this.UserName = principalValues.First();
             }
 
@@ -147,12 +147,12 @@ namespace UserManager.ViewModel
             {
                 l.log.DebugFormat("VerifyLogonWindowViewModel.OnOkCommand: Login method: UseActiveDirectory");
                 RoleID activeDirectoryRoleId = RoleID.Undefined;
-                string[] strings;
-                if (UserLoginControlViewModel.GetActiveDirectoryUser(out strings, out activeDirectoryRoleId, this._loginSystemInf))
+                string[] principalValues;
+                if (UserLoginControlViewModel.GetActiveDirectoryUser(out principalValues, out activeDirectoryRoleId, this._loginSystemInf))
                 {
                     ValidateUserResult noahResult;
                     user = this._userManager.ValidateUserSingleSignOn(
-                        strings,
+                        principalValues,
                         LoginProvider.ActiveDirectory,
                         activeDirectoryRoleId,
                         this.UserName,
@@ -204,8 +204,8 @@ namespace UserManager.ViewModel
                         AuthenticationResult authenticationResult = new AuthenticationContext(this._loginSystemInf.OpenIDAuthority)
                             .AcquireTokenAsync(this._loginSystemInf.OpenIDResource, this._loginSystemInf.OpenIDClientId, new Uri(this._loginSystemInf.OpenIDRedirectUrl), new PlatformParameters(PromptBehavior.Always)).Result;
 
-                        var token = new JwtSecurityTokenHandler();
-                        var accessDecodedToken = token.ReadJwtToken(authenticationResult.AccessToken);
+                        var tokenHandler = new JwtSecurityTokenHandler();
+                        var accessDecodedToken = tokenHandler.ReadJwtToken(authenticationResult.AccessToken);
                         var claims = accessDecodedToken.Claims.Where(c => { return c.Type == "roles" || c.Type == "groups"; }).Select(c => { return c.Value; }).ToArray();
                         try
                         {
@@ -219,7 +219,7 @@ namespace UserManager.ViewModel
                         {
                         }
 
-                        var idDecodedToken = token.ReadJwtToken(authenticationResult.IdToken);
+                        var idDecodedToken = tokenHandler.ReadJwtToken(authenticationResult.IdToken);
                         openIDUserKeyList.Add(idDecodedToken.Claims.FirstOrDefault(c => c.Type == "upn")?.Value ?? authenticationResult.UserInfo.UniqueId);
 
                         if (this._loginSystemInf.OpenIDResource.StartsWith("https://graph.windows.net"))
